@@ -14,7 +14,7 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
-        internal bool awoken;
+        private bool awoken;
 
         internal void Wake()
         {
