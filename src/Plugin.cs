@@ -87,7 +87,7 @@ namespace SurtlingCoreCraft
             var reqs = new List<Piece.Requirement>();
             string[] items = { item1.Value, item2.Value, item3.Value };
             int[] amts = { amount1.Value, amount2.Value, amount3.Value };
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < items.Length; i++)
             {
                 string name = items[i];
                 // A blank or whitespace name skips that slot; its amount is then ignored.
